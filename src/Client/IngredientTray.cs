@@ -105,7 +105,7 @@ namespace PizzasPlease.Client
 
             var message = Game.NetworkClient.Client.CreateMessage();
 
-            message.Write((int)NetworkMessages.ORDERADDED);
+            message.Write((int)NetworkMessages.SENDTOPPING);
             message.Write(Game.ID);
             message.Write((int)ingredient.type);
             // Y is sent relative to the tray top, and ReceiveIngredient adds Bounds.Top back on

@@ -8,7 +8,6 @@ using Lidgren.Network;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -115,7 +114,7 @@ namespace PizzasPlease.Server
                     if (preGameTimer >= 10000)
                     {
                         NetOutgoingMessage msg = server.CreateMessage();
-                        msg.Write((int)NetworkMessages.GAMESTART);
+                        msg.Write((int)NetworkMessages.STARTGAME);
                         server.SendToAll(msg, NetDeliveryMethod.ReliableOrdered);
                         serverState = ServerState.INGAME;
                         diffTimer = 0;
@@ -150,7 +149,7 @@ namespace PizzasPlease.Server
 
             // Send scoreboard
             NetOutgoingMessage scoreMessage = server.CreateMessage();
-            scoreMessage.Write((int)NetworkMessages.SCOREBOARD);
+            scoreMessage.Write((int)NetworkMessages.SCOREDELIVERY);
             scoreMessage.Write(scores.Count);
             foreach (KeyValuePair<int, int> scorePair in scores)
             {
