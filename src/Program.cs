@@ -54,7 +54,11 @@ namespace PizzasPlease
 			else if (args[0] == "Client") 
 			{
 				Server.Client client = new Server.Client();
-				client.Run();
+				// An optional address and port point it at a server, as Small takes them.
+				if (args.Length == 3)
+					client.Run(args[1], int.Parse(args[2]));
+				else
+					client.Run();
 			}
 			else if (args[0] == "Small")
 			{

@@ -12,14 +12,14 @@ namespace PizzasPlease.Server
 		/// </summary>
 		NetClient client;
 
-		public void Run()
+		public void Run(string ip = "192.168.1.159", int port = 12345)
 		{
 			NetPeerConfiguration config = new NetPeerConfiguration("PizzasPlease");
 			client = new NetClient(config);
 			client.Start();
 
-			// The address and port are fixed here and ignore any command-line arguments.
-			client.Connect("192.168.1.159", 12345);
+			// The address and port come from the command line, or these defaults.
+			client.Connect(ip, port);
 
 			Thread messageLoop = new Thread(MessageLoop);
 			messageLoop.Start();
