@@ -71,12 +71,13 @@ namespace PizzasPlease.Client
         }
 
         /// <summary>
-        /// Set after the chained constructor has already sized the back buffer from 1440x810, so
-        /// only the scaling target and cursor mapping change.
+        /// Sizes the back buffer, the scaling target and the cursor mapping at 960x540.
         /// </summary>
         public Game1(bool small, string ip = null, int port = 0) : this(ip, port)
         {
             ScreenRectangle = new Rectangle(0, 0, 960, 540);
+            graphics.PreferredBackBufferWidth = ScreenRectangle.Width;
+            graphics.PreferredBackBufferHeight = ScreenRectangle.Height;
         }
 
         /// <summary>
