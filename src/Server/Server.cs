@@ -182,11 +182,11 @@ namespace PizzasPlease.Server
             // send to manager
             if (managerID != default(int))
             {
+                // add order to dictionary before the manager can deliver it
+                activeOrderDict.Add(orderID, Tuple.Create(pizza, teamID));
+
                 server.SendMessage(orderMessage, connectionsDict[managerID].connection, NetDeliveryMethod.ReliableOrdered);
                 Console.WriteLine("Send pizza " + pizza.ToPrettyString() + " to manager " + managerID);
-
-                // add order to dictionary
-                activeOrderDict.Add(orderID, Tuple.Create(pizza, teamID));
             }
         }
 
