@@ -134,8 +134,12 @@ namespace PizzasPlease.Client
                             orderDict.Remove(orderIndex);
 
                             // After a removal the old index may be past the end, so it is reset to
-                            // the first pizza.
+                            // the first pizza, which is then the one shown.
                             this.index = 0;
+                            if (receivedPizzas.Count > 0)
+                            {
+                                this.UpdateDrawnPizza();
+                            }
                         }
                         
                     }
