@@ -103,7 +103,7 @@ namespace Lidgren.Network
 					switch (kind)
 					{
 						case Frame.Hello:
-							string app = new BinaryReader(new MemoryStream(body)).ReadString();
+							string app = ReadText(body);
 							if (app != peer.AppIdentifier)
 							{
 								peer.Post(NetIncomingMessage.FromText(NetIncomingMessageType.DebugMessage, this,
@@ -125,7 +125,7 @@ namespace Lidgren.Network
 								peer.Post(new NetIncomingMessage(NetIncomingMessageType.Data, this, body));
 							break;
 						case Frame.Bye:
-							Close(new BinaryReader(new MemoryStream(body)).ReadString(), false);
+							Close(ReadText(body), false);
 							return;
 					}
 				}
@@ -171,11 +171,16 @@ namespace Lidgren.Network
 			}
 		}
 
-		static byte[] Text(string text)
+		internal static byte[] Text(string text)
 		{
 			NetOutgoingMessage body = new NetOutgoingMessage();
 			body.Write(text);
 			return body.ToArray();
+		}
+
+		static string ReadText(byte[] body)
+		{
+			return new BinaryReader(new MemoryStream(body)).ReadString();
 		}
 
 		public override string ToString()

@@ -66,9 +66,7 @@ namespace Lidgren.Network
 
 		internal static NetIncomingMessage FromText(NetIncomingMessageType type, NetConnection sender, string text)
 		{
-			NetOutgoingMessage body = new NetOutgoingMessage();
-			body.Write(text);
-			return new NetIncomingMessage(type, sender, body.ToArray());
+			return new NetIncomingMessage(type, sender, NetConnection.Text(text));
 		}
 
 		public int ReadInt32() { return reader.ReadInt32(); }
