@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -42,8 +43,9 @@ namespace PizzasPlease.Server
         Dictionary<int, ConnectionInfo> connectionsDict = new Dictionary<int, ConnectionInfo>(); // id and connection info
         Dictionary<int, int> teamIDDict = new Dictionary<int, int>(); // team id and chef ID
         Dictionary<string, int> teamNameDict = new Dictionary<string, int>(); // company name and team ID
-        Dictionary<int, Tuple<Pizza, int>> activeOrderDict = new Dictionary<int, Tuple<Pizza, int>>(); // orderid and (pizzagoal,team)
-        Dictionary<int, Tuple<Pizza, Pizza, int, int>> completedOrderDict = new Dictionary<int, Tuple<Pizza, Pizza, int, int>>(); // orderid and (pizzagoal,pizzamade,team,team)
+        // The main loop and the message thread both use these.
+        ConcurrentDictionary<int, Tuple<Pizza, int>> activeOrderDict = new ConcurrentDictionary<int, Tuple<Pizza, int>>(); // orderid and (pizzagoal,team)
+        ConcurrentDictionary<int, Tuple<Pizza, Pizza, int, int>> completedOrderDict = new ConcurrentDictionary<int, Tuple<Pizza, Pizza, int, int>>(); // orderid and (pizzagoal,pizzamade,team,team)
 
         DateTime startTime = Process.GetCurrentProcess().StartTime;
         int maxPizzas = 2;
@@ -145,7 +147,7 @@ namespace PizzasPlease.Server
                     scores.Add(pair.Value.Item3, JudgeOrder(pair.Key, pair.Value.Item2));
                 }
             }
-            Console.WriteLine("Scores :" + scores);
+            Console.WriteLine("Scores :" + string.Join(", ", scores));
 
             // Send scoreboard
             NetOutgoingMessage scoreMessage = server.CreateMessage();
@@ -153,7 +155,8 @@ namespace PizzasPlease.Server
             scoreMessage.Write(scores.Count);
             foreach (KeyValuePair<int, int> scorePair in scores)
             {
-                scoreMessage.Write(connectionsDict[teamIDDict[scorePair.Key]].companyName);
+                // Names come from teamNameDict, which keeps a team whose chef has left.
+                scoreMessage.Write(teamNameDict.First(team => team.Value == scorePair.Key).Key);
                 scoreMessage.Write(scorePair.Value);
             }
             server.SendToAll(scoreMessage, NetDeliveryMethod.ReliableOrdered);
@@ -176,14 +179,14 @@ namespace PizzasPlease.Server
             NetOutgoingMessage orderMessage = server.CreateMessage();
             orderMessage.Write((int)NetworkMessages.SENDPIZZAORDER);
             orderMessage.Write(orderID);
-            orderMessage.Write(connectionsDict[teamIDDict[teamID]].companyName);
+            orderMessage.Write(teamNameDict.First(team => team.Value == teamID).Key);
             orderMessage = Pizza.SerializePizza(orderMessage, pizza);
 
             // send to manager
             if (managerID != default(int))
             {
                 // add order to dictionary before the manager can deliver it
-                activeOrderDict.Add(orderID, Tuple.Create(pizza, teamID));
+                activeOrderDict.TryAdd(orderID, Tuple.Create(pizza, teamID));
 
                 server.SendMessage(orderMessage, connectionsDict[managerID].connection, NetDeliveryMethod.ReliableOrdered);
                 Console.WriteLine("Send pizza " + pizza.ToPrettyString() + " to manager " + managerID);
@@ -234,7 +237,8 @@ namespace PizzasPlease.Server
 
                     UpdateLobbyCount();
 
-                    if (PlayersInLobby == 3)
+                    // Roles are given once, in the lobby; a player who joins later is given none.
+                    if (PlayersInLobby == 3 && serverState == ServerState.LOBBY)
                     {
                         AssignRoles();
                     }
@@ -316,9 +320,9 @@ namespace PizzasPlease.Server
                     if (teamNameDict.TryGetValue(companyNameClientToManager, out teamID) && activeOrderDict.TryGetValue(orderID, out activeOrder) && !completedOrderDict.ContainsKey(orderID))
                     {
                         // Place in completed order dictionary
-                        completedOrderDict.Add(orderID, Tuple.Create(activeOrder.Item1, pizzaClientToManager, activeOrder.Item2, teamID));
+                        completedOrderDict.TryAdd(orderID, Tuple.Create(activeOrder.Item1, pizzaClientToManager, activeOrder.Item2, teamID));
                         // Remove from active pizza dictionary
-                        activeOrderDict.Remove(orderID);
+                        activeOrderDict.TryRemove(orderID, out activeOrder);
                     }
                     break;
             }
@@ -334,8 +338,8 @@ namespace PizzasPlease.Server
                 rolesQueue.Enqueue(s);
             }
 
-            List<string> unassignedClientNames = clientNames;
-            List<string> unassignedCompanyNames = companyNames;
+            List<string> unassignedClientNames = new List<string>(clientNames);
+            List<string> unassignedCompanyNames = new List<string>(companyNames);
 
             int currentChefID = 0;
             while (ids.Count > 0)

@@ -23,7 +23,7 @@ namespace PizzasPlease.Tests
 					Thread.Sleep(1);
 				else
 				{
-					NetIncomingMessage message = player.Messages.Dequeue();
+					player.Messages.TryDequeue(out NetIncomingMessage message);
 					if (message.ReadInt32() == (int)type)
 						return message;
 				}
@@ -35,6 +35,22 @@ namespace PizzasPlease.Tests
 			player.SendMessage(Support.Write(player.Client.CreateMessage(), type, values));
 		}
 
+		/// <summary>
+		/// A player that has said hello and been counted; inLobby is the count the server sends back.
+		/// </summary>
+		static NetworkClient Join(int port, int id, int inLobby)
+		{
+			NetworkClient player = new NetworkClient("127.0.0.1", port);
+			player.Start();
+			Stopwatch watch = Stopwatch.StartNew();
+			while (player.Client.ConnectionStatus != NetConnectionStatus.Connected)
+				Assert.True(watch.Elapsed.TotalSeconds < 60, "player " + id + " never connected");
+			Send(player, NetworkMessages.CLIENTHELLO, id);
+			Next(player, NetworkMessages.SERVERWELCOME);
+			Assert.Equal(inLobby, Next(player, NetworkMessages.LOBBYUPDATEPLAYERCOUNT).ReadInt32());
+			return player;
+		}
+
 		[Fact]
 		public void ServerPlaysARoundFromLobbyToScoreboard()
 		{
@@ -44,17 +60,7 @@ namespace PizzasPlease.Tests
 
 			List<(NetworkClient player, int id)> players = new List<(NetworkClient, int)>();
 			for (int id = 1; id <= 3; id++)
-			{
-				NetworkClient player = new NetworkClient("127.0.0.1", port);
-				player.Start();
-				Stopwatch watch = Stopwatch.StartNew();
-				while (player.Client.ConnectionStatus != NetConnectionStatus.Connected)
-					Assert.True(watch.Elapsed.TotalSeconds < 60, "player " + id + " never connected");
-				Send(player, NetworkMessages.CLIENTHELLO, id);
-				Next(player, NetworkMessages.SERVERWELCOME);
-				Assert.Equal(id, Next(player, NetworkMessages.LOBBYUPDATEPLAYERCOUNT).ReadInt32());
-				players.Add((player, id));
-			}
+				players.Add((Join(port, id, id), id));
 			Dictionary<Role, (NetworkClient player, int id, string company)> team = new Dictionary<Role, (NetworkClient, int, string)>();
 			List<string> names = new List<string>();
 			foreach ((NetworkClient player, int id) in players)
@@ -105,6 +111,38 @@ namespace PizzasPlease.Tests
 				Assert.Equal(1, scores.ReadInt32());
 				Assert.Equal(company, scores.ReadString());
 				Assert.Equal(10000, scores.ReadInt32());
+				player.Stop();
+			}
+		}
+
+		[Fact]
+		public void ServerFinishesTheRoundWhenTheChefLeavesAndAnotherJoins()
+		{
+			int port = Support.FreePort();
+			using ProgramProcess server = new ProgramProcess("Server", port.ToString());
+			server.WaitForLine("Server running on port " + port);
+			List<NetworkClient> players = new List<NetworkClient> { Join(port, 1, 1), Join(port, 2, 2), Join(port, 3, 3) };
+			Dictionary<Role, NetworkClient> roles = players.ToDictionary(player => (Role)Next(player, NetworkMessages.ROLEASSIGN).ReadInt32());
+			roles[Role.CHEF].Stop();
+			players.Remove(roles[Role.CHEF]);
+			server.WaitForLine("Val: 2");
+			NetworkClient newcomer = Join(port, 4, 3);
+
+			// The game goes on with the roles it gave, and the newcomer is given none.
+			foreach (NetworkClient player in players)
+				Next(player, NetworkMessages.STARTGAME);
+			Assert.DoesNotContain(newcomer.Messages, message => message.PeekInt32() == (int)NetworkMessages.ROLEASSIGN);
+			players.Add(newcomer);
+			for (int i = 0; i < 2; i++)
+			{
+				NetIncomingMessage order = Next(roles[Role.MANAGER], NetworkMessages.SENDPIZZAORDER);
+				int orderId = order.ReadInt32();
+				string company = order.ReadString();
+				Send(roles[Role.MANAGER], NetworkMessages.SENDPIZZADELIVERY, orderId, company, Pizza.DeserializePizza(order));
+			}
+			foreach (NetworkClient player in players)
+			{
+				Assert.Equal(1, Next(player, NetworkMessages.SCOREDELIVERY).ReadInt32());
 				player.Stop();
 			}
 		}
