@@ -177,7 +177,7 @@ namespace PizzasPlease.Client
             Queue<NetIncomingMessage> requeueQueue = new Queue<NetIncomingMessage>();
             while (Game.NetworkClient.Messages.Count > 0)
             {
-                NetIncomingMessage message = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
                     if (message.PeekInt32() == (int)NetworkMessages.SENDTOPPING)

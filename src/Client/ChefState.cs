@@ -187,7 +187,7 @@ namespace PizzasPlease.Client
             Queue<NetIncomingMessage> messagesToBeKeep = new Queue<NetIncomingMessage>();
             while (Game.NetworkClient.Messages.Count > 0)
             {
-                NetIncomingMessage message = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
                     // Peek leaves the type in the stream so the branches below can read it as part

@@ -57,7 +57,7 @@ namespace PizzasPlease.Client
             Queue<NetIncomingMessage> messagesToBeKeep = new Queue<NetIncomingMessage>();
             while (Game.NetworkClient.Messages.Count > 0)
             {
-                NetIncomingMessage message = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 int messageType = message.PeekInt32();
                 switch (messageType)
                 {

@@ -75,9 +75,6 @@ namespace PizzasPlease.Client
                 if (ShipRect.Contains(ingredient.screenPos))
                 {
                     ShipIngredient(ingredient);
-                    // This extra decrement skips the item just before the removed one for this
-                    // frame.
-                    i--;
                 }
             }
 

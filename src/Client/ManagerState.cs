@@ -195,7 +195,7 @@ namespace PizzasPlease.Client
             {
                 Queue<NetIncomingMessage> remainingMessages = new Queue<NetIncomingMessage>();
 
-                var msg = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage msg);
                 if (msg.MessageType == NetIncomingMessageType.Data)
                 {
                     // Peeks the type so that the message is not consumed before the switch decides

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 
 using System.Threading;
@@ -13,7 +14,7 @@ namespace PizzasPlease.Client
     class NetworkClient
     {
         public NetClient Client;
-        public Queue<NetIncomingMessage> Messages;
+        public ConcurrentQueue<NetIncomingMessage> Messages;
 
         private string ip;
         private int port;
@@ -37,7 +38,7 @@ namespace PizzasPlease.Client
         
 
             this.Client = new NetClient(config);
-            this.Messages = new Queue<NetIncomingMessage>();
+            this.Messages = new ConcurrentQueue<NetIncomingMessage>();
 
         }
 
@@ -77,7 +78,7 @@ namespace PizzasPlease.Client
                     {
                         case NetIncomingMessageType.Data:
                             Console.WriteLine((NetworkMessages)message.PeekInt32());
-                            // This queue is also read and written by the game thread with no lock.
+                            // The game thread reads and writes this queue too, hence a concurrent queue.
                             this.Messages.Enqueue(message);
                             break;
                         case NetIncomingMessageType.StatusChanged:

@@ -70,10 +70,10 @@ namespace PizzasPlease.Client
                     string s = lastLine + (split.Peek());
 
                     var size = font.MeasureString(s);
-                    if (size.X > Game.RenderRectangle.Width - (textBorder * 2))
+                    // A single word wider than the limit still goes on an empty line, or it would
+                    // never be placed.
+                    if (size.X > Game.RenderRectangle.Width - (textBorder * 2) && lastLine != "")
                     {
-                        // A single word wider than the limit would loop forever, since it never
-                        // fits on an empty line.
                         lines.Add(lastLine);
                         lastLine = "";
                     }
@@ -112,7 +112,7 @@ namespace PizzasPlease.Client
             if (Game.NetworkClient.Messages.Count > 0)
             {
                 Queue<NetIncomingMessage> nonProcessed = new Queue<NetIncomingMessage>();
-                NetIncomingMessage message = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
 
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {

@@ -76,8 +76,9 @@ namespace PizzasPlease.Client
                 string s = lastLine + ' ' + (split.Peek());
 
                 var size = font.MeasureString(s);
-                // Width limit is 480 - 2*20 = 440 render pixels.
-                if (size.X > Game.RenderRectangle.Width - (textBorder * 2))
+                // Width limit is 480 - 2*20 = 440 render pixels; a single word wider than that
+                // still goes on an empty line, or it would never be placed.
+                if (size.X > Game.RenderRectangle.Width - (textBorder * 2) && lastLine != "")
                 {
                     lines.Add(lastLine);
                     lastLine = "";
@@ -133,7 +134,7 @@ namespace PizzasPlease.Client
             if (Game.NetworkClient.Messages.Count > 0)
             {
                 Queue<NetIncomingMessage> nonProcessed = new Queue<NetIncomingMessage>();
-                NetIncomingMessage message = Game.NetworkClient.Messages.Dequeue();
+                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
 
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
