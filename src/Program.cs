@@ -84,10 +84,10 @@ namespace PizzasPlease
 			else if (args.Length == 2)
 			{
 				string ip = args[0];
-				int port = int.Parse(args[1]);
+				int port;
 				// Only checks the dotted four-part shape, so each part may still exceed 255.
 				Regex ipPattern = new Regex(@"^(?:[0-9]{1,3}\.){3}[0-9]{1,3}$", RegexOptions.ECMAScript);
-				if (!ipPattern.IsMatch(ip))
+				if (!ipPattern.IsMatch(ip) || !int.TryParse(args[1], out port))
 				{
 					Console.WriteLine("Please enter a valid ip address and port.");
 					return;
