@@ -19,14 +19,10 @@ namespace PizzasPlease.Tests
 			while (true)
 			{
 				Assert.True(watch.Elapsed.TotalSeconds < 60, "timed out waiting for " + type);
-				if (player.Messages.Count == 0)
+				if (!player.Messages.TryDequeue(out NetIncomingMessage message))
 					Thread.Sleep(1);
-				else
-				{
-					player.Messages.TryDequeue(out NetIncomingMessage message);
-					if (message.ReadInt32() == (int)type)
-						return message;
-				}
+				else if (message.ReadInt32() == (int)type)
+					return message;
 			}
 		}
 
