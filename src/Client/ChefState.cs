@@ -195,7 +195,7 @@ namespace PizzasPlease.Client
                     int messageType = message.PeekInt32();
 
 
-                    if (messageType == 4) //server sent an ingredient ingredient!
+                    if (messageType == (int)NetworkMessages.SENDTOPPING) //server sent an ingredient!
                     {
                         // Skips the type and sender id that head every message.
                         message.ReadInt32();
@@ -209,7 +209,7 @@ namespace PizzasPlease.Client
 
                         tray.ReceiveIngredient(ingredient);
                     }
-                    else if (messageType == 5) //server sent a conveyor update!
+                    else if (messageType == (int)NetworkMessages.SETCONVEYORSPEED) //server sent a conveyor update!
                     {
                         Console.WriteLine("changing conveyor speed! got message");
                         message.ReadInt32();
@@ -219,7 +219,7 @@ namespace PizzasPlease.Client
 
                         tray.ChangeConveyorSpeed(conveyorSpeed);
                     }
-                    else if (messageType == 10) //We've loaded the postgame!
+                    else if (messageType == (int)NetworkMessages.ENDGAME) //We've loaded the postgame!
                     {
                         Game.ChangeGameStateToPostgame();
                     }
@@ -239,7 +239,7 @@ namespace PizzasPlease.Client
         }
 
         /// <summary>
-        /// Sends the pizza as type 7 with player id and company name, then clears it so it cannot
+        /// Sends the pizza as SENDPIZZA with player id and company name, then clears it so it cannot
         /// be sent twice.
         /// </summary>
         void SendPizza()
@@ -248,7 +248,7 @@ namespace PizzasPlease.Client
 
             NetOutgoingMessage pizzaMessage = Game.NetworkClient.Client.CreateMessage();
 
-            pizzaMessage.Write(7);
+            pizzaMessage.Write((int)NetworkMessages.SENDPIZZA);
             pizzaMessage.Write(Game.ID);
             pizzaMessage.Write(Game.CompanyName);
 

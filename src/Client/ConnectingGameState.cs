@@ -88,14 +88,14 @@ namespace PizzasPlease.Client
             }
 
 
-            // The hello message (type 0 plus player id) is sent once, after the connection is up;
+            // The hello message (CLIENTHELLO plus player id) is sent once, after the connection is up;
             // moving to the waiting state prevents repeats.
             if (state == ConnectionState.NOTCONNECTED)
             {
                 if (Game.NetworkClient.Client.ConnectionsCount > 0 && Game.NetworkClient.Client.ConnectionStatus == NetConnectionStatus.Connected)
                 {
                     NetOutgoingMessage outMessage = Game.NetworkClient.Client.CreateMessage();
-                    outMessage.Write(0);
+                    outMessage.Write((int)NetworkMessages.CLIENTHELLO);
                     outMessage.Write(Game.ID);
 
                     Game.NetworkClient.SendMessage(outMessage);

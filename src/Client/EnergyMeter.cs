@@ -177,14 +177,14 @@ namespace PizzasPlease.Client
         }
 
         /// <summary>
-        /// Sent as type 5 with player id and speed; the chef's client handles type 5 by changing
+        /// Sent as SETCONVEYORSPEED with player id and speed; the chef's client handles it by changing
         /// its conveyor.
         /// </summary>
         void SendConveyorUpdate(float speed)
         {
            
             NetOutgoingMessage outMessage = Game.NetworkClient.Client.CreateMessage();
-            outMessage.Write(5);
+            outMessage.Write((int)NetworkMessages.SETCONVEYORSPEED);
             outMessage.Write(Game.ID);
             outMessage.Write(speed);
 
