@@ -388,20 +388,20 @@ namespace PizzasPlease
 			// Enum values are cast as read, with no range check.
 			pizza.PizzaBase = (Pizza.Base)message.ReadInt32();
 			pizza.PizzaSize = (Pizza.Size)message.ReadInt32();
-			int t = message.ReadInt32();
-			for (int i = 0; i < t; ++i)
+			int toppingCount = message.ReadInt32();
+			for (int i = 0; i < toppingCount; ++i)
 			{
 				Pizza.Toppings curTopping = (Pizza.Toppings)message.ReadInt32();
 				int count = message.ReadInt32();
-				List<Tuple<float, float>> rings = new List<Tuple<float, float>>();
+				List<Tuple<float, float>> positions = new List<Tuple<float, float>>();
 				for (int a = 0; a < count; ++a)
 				{
 					float x = message.ReadFloat();
 					float y = message.ReadFloat();
-					rings.Add(new Tuple<float, float>(x, y));
+					positions.Add(new Tuple<float, float>(x, y));
 				}
 				// A topping that appears twice in the message throws here.
-				pizza.PizzaToppings.Add(curTopping, rings);
+				pizza.PizzaToppings.Add(curTopping, positions);
 			}
 			// Percent Cooked
 			pizza.PercentCooked = message.ReadFloat();

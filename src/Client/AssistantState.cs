@@ -39,7 +39,7 @@ namespace PizzasPlease.Client
         IngredientSelector ingredientMenu;
         EnergyPanel energyPanel;
 
-        Pizza.Toppings currenttopping;
+        Pizza.Toppings currentTopping;
 
         public AssistantState(Game1 game)
         {
@@ -98,7 +98,7 @@ namespace PizzasPlease.Client
                 // If we are not in the game sutates update the menu
                 if (ingredientMenu.HasClickedTopping)
                 {
-                    currenttopping = ingredientMenu.ClickedTopping;
+                    currentTopping = ingredientMenu.ClickedTopping;
                     StartMinigame();
                     ingredientMenu.SlideOut();
                     energyPanel.SlideOut();
@@ -222,7 +222,7 @@ namespace PizzasPlease.Client
         {
             for (int i = 0; i < count; i++)
             {
-                DrawableIngredient ingredient = new DrawableIngredient(Game, currenttopping);
+                DrawableIngredient ingredient = new DrawableIngredient(Game, currentTopping);
                 ingredient.screenPos = new Vector2(Global.RNG.Next(Tray.NonConveyorRect.Left, Tray.NonConveyorRect.Right), Global.RNG.Next(Tray.NonConveyorRect.Top, Tray.NonConveyorRect.Bottom));
                 Console.WriteLine(ingredient.screenPos);
                 Tray.Ingredients.Add(ingredient);

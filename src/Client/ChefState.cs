@@ -184,7 +184,7 @@ namespace PizzasPlease.Client
         /// </summary>
         private void UpdateClient()
         {
-            Queue<NetIncomingMessage> messagesToBeKeep = new Queue<NetIncomingMessage>();
+            Queue<NetIncomingMessage> messagesToKeep = new Queue<NetIncomingMessage>();
             while (Game.NetworkClient.Messages.Count > 0)
             {
                 Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
@@ -225,15 +225,15 @@ namespace PizzasPlease.Client
                     }
                     else
                     {
-                        messagesToBeKeep.Enqueue(message);
+                        messagesToKeep.Enqueue(message);
                     }
                 }
             }
 
             //re-add previously dequeued messages for the next gamestate
-            while (messagesToBeKeep.Count > 0)
+            while (messagesToKeep.Count > 0)
             {
-                NetIncomingMessage message = messagesToBeKeep.Dequeue();
+                NetIncomingMessage message = messagesToKeep.Dequeue();
                 Game.NetworkClient.Messages.Enqueue(message);
             }
         }

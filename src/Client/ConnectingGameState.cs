@@ -54,7 +54,7 @@ namespace PizzasPlease.Client
 
         public void Update(GameTime gameTime)
         {
-            Queue<NetIncomingMessage> messagesToBeKeep = new Queue<NetIncomingMessage>();
+            Queue<NetIncomingMessage> messagesToKeep = new Queue<NetIncomingMessage>();
             while (Game.NetworkClient.Messages.Count > 0)
             {
                 Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
@@ -76,15 +76,15 @@ namespace PizzasPlease.Client
                         Console.WriteLine("readding it to network queue, should hopefully work.");
                         // Unknown messages are kept in the queue rather than lost, so a later
                         // state can handle them.
-                        messagesToBeKeep.Enqueue(message);
+                        messagesToKeep.Enqueue(message);
                         break;
                 }
                 
             }
 
-            while (messagesToBeKeep.Count > 0)
+            while (messagesToKeep.Count > 0)
             {
-                Game.NetworkClient.Messages.Enqueue(messagesToBeKeep.Dequeue());
+                Game.NetworkClient.Messages.Enqueue(messagesToKeep.Dequeue());
             }
 
 

@@ -84,9 +84,9 @@ namespace PizzasPlease.Client
             spriteBatch.Draw(pic, screenPos, null, Color.White, (float)randRot, origin, 1, SpriteEffects.None, 0f);
         }
 
-        public void SetDragged(bool tmp)
+        public void SetDragged(bool dragged)
         {
-            dragged = tmp;
+            this.dragged = dragged;
         }
 
         public Rectangle getRect()

@@ -99,17 +99,17 @@ namespace PizzasPlease.Client
 
             if (Energy > 100f)
             {
-                float isItBoosted = Math.Min(Energy - 100f, 100f);
-                float otherBar = (width * (isItBoosted / 100f));
-                spriteBatch.Draw(Game.onepix, new Rectangle(Bounds.Left, (int)Position.Y, (int)otherBar, height), orange);
+                float boostedEnergy = Math.Min(Energy - 100f, 100f);
+                float boostedBarLength = (width * (boostedEnergy / 100f));
+                spriteBatch.Draw(Game.onepix, new Rectangle(Bounds.Left, (int)Position.Y, (int)boostedBarLength, height), orange);
             }
 
             if (Energy > 200f)
             {
-                float isItBreaking = Math.Min(Energy - 200f, 100f);
+                float breakingEnergy = Math.Min(Energy - 200f, 100f);
                 // The red bar divides by 50, so it fills the width between 200 and 250.
-                float anotherBar = width * (isItBreaking / 50);
-                spriteBatch.Draw(Game.onepix, new Rectangle(Bounds.Left, (int)Position.Y, (int)anotherBar, height), red);
+                float breakingBarLength = width * (breakingEnergy / 50);
+                spriteBatch.Draw(Game.onepix, new Rectangle(Bounds.Left, (int)Position.Y, (int)breakingBarLength, height), red);
             }
 
             if (Energy <= 0 && flashBool)

@@ -21,19 +21,18 @@ namespace PizzasPlease.Client
         MouseState oldState;
         MouseState newState;
         EnergyMeter energyMeter;
-        //add button
         public bool CanClick;
 
-        Rectangle button1Rect { get { return new Rectangle((int)Position.X + 32, (int)Position.Y + 32, 72, 32); } }
-        bool button1Pressed;
-        bool button1Enabled = true;
+        Rectangle addButtonRect { get { return new Rectangle((int)Position.X + 32, (int)Position.Y + 32, 72, 32); } }
+        bool addButtonPressed;
+        bool addButtonEnabled = true;
         Texture2D add;
         Texture2D addPressed;
         Texture2D addDisabled;
 
-        Rectangle button2Rect { get { return new Rectangle((int)Position.X + 120 + 16, (int)Position.Y + 32, 72, 32); } }
-        bool button2Pressed;
-        bool button2Enabled = true;
+        Rectangle fixButtonRect { get { return new Rectangle((int)Position.X + 120 + 16, (int)Position.Y + 32, 72, 32); } }
+        bool fixButtonPressed;
+        bool fixButtonEnabled = true;
 
         Texture2D fix;
         Texture2D fixPressed;
@@ -57,8 +56,8 @@ namespace PizzasPlease.Client
             CanClick = true;
             goalX = (int)Position.X;
 
-            button1Enabled = true;
-            button2Enabled = false;
+            addButtonEnabled = true;
+            fixButtonEnabled = false;
         }
 
         public void Update(GameTime gameTime)
@@ -72,16 +71,16 @@ namespace PizzasPlease.Client
             // A breakdown disables Add and enables Fix until Fix is clicked.
             if (energyMeter.IsBrokenDown)
             {
-                button1Enabled = false;
-                button2Enabled = true;
+                addButtonEnabled = false;
+                fixButtonEnabled = true;
             }
 
-            if (!button1Enabled) button1Pressed = false;
-            if (!button2Enabled) button2Pressed = false;
+            if (!addButtonEnabled) addButtonPressed = false;
+            if (!fixButtonEnabled) fixButtonPressed = false;
 
-            if (button1Enabled)
+            if (addButtonEnabled)
             {
-                if (button1Rect.Contains(mousePos))
+                if (addButtonRect.Contains(mousePos))
                 {
                     // Acts only on the frame the button goes down, so holding it adds energy once.
                     if (oldState.LeftButton == ButtonState.Released && newState.LeftButton == ButtonState.Pressed)
@@ -93,37 +92,37 @@ namespace PizzasPlease.Client
                         else
                             energyMeter.AddEnergy();
 
-                        button1Pressed = true;
+                        addButtonPressed = true;
                         Console.WriteLine(energyMeter.lastEnergy + " -> " + energyMeter.Energy);
                     }
                     else if (newState.LeftButton == ButtonState.Released)
                     {
-                        button1Pressed = false;
+                        addButtonPressed = false;
                     }
                 } else
                 {
-                    button1Pressed = false;
+                    addButtonPressed = false;
                 }
             }
 
-            if (button2Enabled)
+            if (fixButtonEnabled)
             {
-                if (button2Rect.Contains(mousePos))
+                if (fixButtonRect.Contains(mousePos))
                 {
                     if (oldState.LeftButton == ButtonState.Released && newState.LeftButton == ButtonState.Pressed)
                     {
                         energyMeter.Fix();
                         // Fixing swaps the buttons back so Add can be used again.
-                        button2Enabled = false;
-                        button1Enabled = true;
+                        fixButtonEnabled = false;
+                        addButtonEnabled = true;
                     } else if (newState.LeftButton == ButtonState.Released)
                     {
-                        button2Pressed = false;
+                        fixButtonPressed = false;
                     }
                 }
                 else
                 {
-                    button2Pressed = false;
+                    fixButtonPressed = false;
                 }
             }
 
@@ -141,30 +140,30 @@ namespace PizzasPlease.Client
         {
             spriteBatch.Draw(background, Position, Color.White);
             energyMeter.Draw(spriteBatch);
-            Texture2D l1 = add;
-            if (button1Enabled)
+            Texture2D addTexture = add;
+            if (addButtonEnabled)
             {
-                if (button1Pressed)
+                if (addButtonPressed)
                 {
-                    l1 = addPressed;
+                    addTexture = addPressed;
                 }
             } else
             {
-                l1 = addDisabled;
+                addTexture = addDisabled;
             }
-            Texture2D l2 = fix;
-            if (button2Enabled)
+            Texture2D fixTexture = fix;
+            if (fixButtonEnabled)
             {
-                if (button2Pressed)
+                if (fixButtonPressed)
                 {
-                    l2 = fixPressed;
+                    fixTexture = fixPressed;
                 }
             } else
             {
-                l2 = fixDisabled;
+                fixTexture = fixDisabled;
             }
-            spriteBatch.Draw(l1, button1Rect, Color.White);
-            spriteBatch.Draw(l2, button2Rect, Color.White);
+            spriteBatch.Draw(addTexture, addButtonRect, Color.White);
+            spriteBatch.Draw(fixTexture, fixButtonRect, Color.White);
         }
 
         /// <summary>

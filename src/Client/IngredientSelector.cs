@@ -73,7 +73,7 @@ namespace PizzasPlease.Client
             newState = Mouse.GetState();
 
             // Mouse position mapped into render space, as in Game1.GetCursorVector.
-            var CursorVector = (newState.Position.ToVector2() / Game.ScreenRectangle.Size.ToVector2()) * Game.RenderRectangle.Size.ToVector2();
+            var cursorVector = (newState.Position.ToVector2() / Game.ScreenRectangle.Size.ToVector2()) * Game.RenderRectangle.Size.ToVector2();
 
             if (HasClickedTopping)
             {
@@ -92,7 +92,7 @@ namespace PizzasPlease.Client
                     // Only the left 120 pixels of each 240-wide row can be clicked.
                     var drawBounds = new Rectangle(Bounds.Left + rect.Left, Bounds.Top + rect.Top, 120, 34);
 
-                    if (drawBounds.Contains(CursorVector))
+                    if (drawBounds.Contains(cursorVector))
                     {
                         HasClickedTopping = true;
                         ClickedTopping = key;
@@ -118,8 +118,8 @@ namespace PizzasPlease.Client
                 // row top.
                 var drawRect = new Rectangle(Bounds.Left + rect.Left + 120 - 27, Bounds.Top + rect.Top + 7, 20, 20);
 
-                Texture2D text = Game.GetTextureFromTopping(topping);
-                spriteBatch.Draw(text, drawRect.Location.ToVector2(), Color.White);
+                Texture2D texture = Game.GetTextureFromTopping(topping);
+                spriteBatch.Draw(texture, drawRect.Location.ToVector2(), Color.White);
             });
         }
 

@@ -110,14 +110,14 @@ namespace PizzasPlease.Client
 
                 // Slots to remove are collected here, because removing from pendingOrderRects
                 // inside its own foreach would throw.
-                List<int> orderIDs = new List<int>();
+                List<int> usedSlots = new List<int>();
 
                 foreach(KeyValuePair<int,Tuple<int, Rectangle>> kvp in pendingOrderRects)
                 {
                     if (pendingOrderRects[kvp.Key].Item2.Contains(cursorPos))
                     {
                         int rectIndex = kvp.Key;
-                        int orderIndex = kvp.Value.Item1;
+                        int orderID = kvp.Value.Item1;
 
                         // With no pizza waiting, clicking an order does nothing and the order
                         // stays pending.
@@ -127,11 +127,11 @@ namespace PizzasPlease.Client
                             Pizza receivedPizza = tuple.Item1;
                             string receivedOrderName = tuple.Item2;
 
-                            this.SubmitOrder(new Tuple<Pizza, string>(receivedPizza, receivedOrderName), orderIndex);
+                            this.SubmitOrder(new Tuple<Pizza, string>(receivedPizza, receivedOrderName), orderID);
                             this.receivedPizzas.RemoveAt(index);
 
-                            orderIDs.Add(rectIndex);
-                            orderDict.Remove(orderIndex);
+                            usedSlots.Add(rectIndex);
+                            orderDict.Remove(orderID);
 
                             // After a removal the old index may be past the end, so it is reset to
                             // the first pizza, which is then the one shown.
@@ -145,7 +145,7 @@ namespace PizzasPlease.Client
                     }
                 }
 
-                orderIDs.ForEach(i=> pendingOrderRects.Remove(i));
+                usedSlots.ForEach(i=> pendingOrderRects.Remove(i));
 
                 if (receivedPizzas.Count > 0)
                 {
@@ -209,8 +209,8 @@ namespace PizzasPlease.Client
                             int orderID = msg.ReadInt32();
                             string orderName = msg.ReadString();
                             
-                            var receivedTuple = Pizza.DeserializePizza(msg);
-                            orderDict.Add(orderID, new Tuple<Pizza, string>(receivedTuple, orderName));
+                            var orderedPizza = Pizza.DeserializePizza(msg);
+                            orderDict.Add(orderID, new Tuple<Pizza, string>(orderedPizza, orderName));
                             int newIndex = 0;
                             // Picks a free slot among 0, 1 and 2 by retrying; this never ends if
                             // all three slots are already taken.
@@ -222,7 +222,7 @@ namespace PizzasPlease.Client
                             // Slots are 32 high with a 4 gap: slot 2 sits at y = 72.
                             pendingOrderRects[newIndex] = new Tuple<int, Rectangle>(orderID, new Rectangle(0, (4) * newIndex + (32) * newIndex, 96, 32));
 
-                            Console.WriteLine("Received pizza order: " + receivedTuple.ToPrettyString() + " for " + orderName);
+                            Console.WriteLine("Received pizza order: " + orderedPizza.ToPrettyString() + " for " + orderName);
 
                             
                             break;
@@ -302,12 +302,12 @@ namespace PizzasPlease.Client
             for (int i = 0; i < pendingOrderRects.Count; i++)
             {
                 var entry = pendingOrderRects.ElementAt(i);
-                var orderIndex = entry.Value.Item1;
+                var orderID = entry.Value.Item1;
                 var orderRect = entry.Value.Item2;
-                var textSize = Game.fontPerfectDOSLarge.MeasureString(orderIndex.ToString());
+                var textSize = Game.fontPerfectDOSLarge.MeasureString(orderID.ToString());
 
                 spriteBatch.Draw(Game.onepix, orderRect, Color.White);
-                spriteBatch.DrawString(Game.fontPerfectDOSLarge, orderIndex.ToString(), orderRect.Center.ToVector2() - textSize / 2, Color.Black);
+                spriteBatch.DrawString(Game.fontPerfectDOSLarge, orderID.ToString(), orderRect.Center.ToVector2() - textSize / 2, Color.Black);
             }
 
             spriteBatch.Draw(Game.onepix, nextPizzaButton, Color.Green);

@@ -245,8 +245,8 @@ namespace PizzasPlease.Server
                     break;
 
                 case NetworkMessages.SENDTOPPING:
-                    // Client manager sends clientport, topping,y to server
-                    // Server forwards to client assistant
+                    // A chef or assistant sends its id, topping and y to server
+                    // Server forwards to its partner
                     message.ReadInt32(); // we don't need the messagetype, skip this
                     int clientId = message.ReadInt32();
                     int topping = message.ReadInt32();
@@ -258,7 +258,7 @@ namespace PizzasPlease.Server
                     response.Write(topping);
                     response.Write(y);
 
-                    // Send to client assistant
+                    // Send to partner
                     // Check client id exists
                     ConnectionInfo toppingSender;
                     if (connectionsDict.TryGetValue(clientId, out toppingSender) && connectionsDict.ContainsKey(toppingSender.partnerID))
@@ -268,20 +268,20 @@ namespace PizzasPlease.Server
                     break;
 
                 case NetworkMessages.SETCONVEYORSPEED:
-                    // Client manager sends clientport,speed to server
-                    // Server forwards to client assistant
+                    // Client assistant sends its id and speed to server
+                    // Server forwards to its chef
                     message.ReadInt32();
-                    int managerId = message.ReadInt32();
+                    int assistantId = message.ReadInt32();
                     float speed = message.ReadFloat();
 
                     NetOutgoingMessage convSpeed = server.CreateMessage();
                     convSpeed.Write((int)NetworkMessages.SETCONVEYORSPEED);
-                    convSpeed.Write(managerId);
+                    convSpeed.Write(assistantId);
                     convSpeed.Write(speed);
 
-                    // Send to client assistant
+                    // Send to chef
                     ConnectionInfo speedSender;
-                    if (connectionsDict.TryGetValue(managerId, out speedSender) && connectionsDict.ContainsKey(speedSender.partnerID))
+                    if (connectionsDict.TryGetValue(assistantId, out speedSender) && connectionsDict.ContainsKey(speedSender.partnerID))
                     {
                         server.SendMessage(convSpeed, connectionsDict[speedSender.partnerID].connection, NetDeliveryMethod.ReliableOrdered);
                     }

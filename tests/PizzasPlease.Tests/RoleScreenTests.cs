@@ -118,8 +118,8 @@ namespace PizzasPlease.Tests
 			game.RunOneFrame();
 			Assert.True(meter.IsBrokenDown);
 			Assert.Equal(0f, speed());
-			Assert.False(Support.Get<bool>(panel, "button1Enabled"));
-			Assert.True(Support.Get<bool>(panel, "button2Enabled"));
+			Assert.False(Support.Get<bool>(panel, "addButtonEnabled"));
+			Assert.True(Support.Get<bool>(panel, "fixButtonEnabled"));
 			meter.Fix();
 			Assert.False(meter.IsBrokenDown);
 		}

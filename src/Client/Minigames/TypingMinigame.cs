@@ -108,18 +108,18 @@ namespace PizzasPlease.Client.Minigames
                     // mistake in the same frame.
                     if (userHasControl && oldState.IsKeyUp(key))
                     {
-                        var _key = key.ToString();
+                        var keyName = key.ToString();
                         // Only keys whose name is a single character count, which leaves letter
                         // keys.
-                        if (_key.Length == 1)
+                        if (keyName.Length == 1)
                         {
-                            var k = _key.ToLower()[0];
+                            var letter = keyName.ToLower()[0];
 
-                            if (k == goalWord[index])
+                            if (letter == goalWord[index])
                             {
-                                Console.WriteLine(k);
+                                Console.WriteLine(letter);
                                 index++;
-                                wordSoFar += k.ToString();
+                                wordSoFar += letter.ToString();
                                 if (wordSoFar == goalWord)
                                 {
                                     // A finish or a mistake leaves 2 seconds before the game ends,
@@ -131,7 +131,7 @@ namespace PizzasPlease.Client.Minigames
                             }
                             else
                             {
-                                wordSoFar += k.ToString();
+                                wordSoFar += letter.ToString();
                                 timer = maxTimer - 2f;
                                 textColor = Color.Red;
                                 userHasControl = false;
