@@ -75,14 +75,14 @@ namespace PizzasPlease
 		{
 			// Default is six pieces. With random on, about 5 in 100 rolls give three pieces and
 			// about 19 in 100 give nine.
-			int max = 4 + 2;
+			int max = 6;
 			if (random)
 			{
 				int r = Global.RNG.Next(100);
 				if (r < 5)
-					max = 2 + 1;
+					max = 3;
 				else if (r > 80)
-					max = 8 + 1;
+					max = 9;
 			}
 
 			List<Tuple<float, float>> positions = new List<Tuple<float, float>>();

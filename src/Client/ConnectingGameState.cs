@@ -108,13 +108,13 @@ namespace PizzasPlease.Client
 
         public void HandleServerWelcome(NetIncomingMessage message)
         {
-            int messageType = message.ReadInt32();
+            message.ReadInt32();
             
             state = ConnectionState.WAITINGFOR5PLAYERS;
         }
         public void HandleUpdateLobby(NetIncomingMessage message)
         {
-            int messageType = message.ReadInt32();
+            message.ReadInt32();
 
             amountInLobby = message.ReadInt32();
 
@@ -127,7 +127,7 @@ namespace PizzasPlease.Client
         /// </summary>
         public void HandleRoleAssign(NetIncomingMessage message)
         {
-            int messageType = message.ReadInt32();
+            message.ReadInt32();
             Role roleAssigned = (Role)message.ReadInt32();
             
 

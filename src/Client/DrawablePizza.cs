@@ -92,7 +92,7 @@ namespace PizzasPlease.Client
             {
                 // Stored offsets are relative to the pizza centre, so toppings keep their layout
                 // wherever the pizza is drawn.
-                foreach(System.Tuple<float, float> offsets in pizza.PizzaToppings[toppingType])
+                foreach(Tuple<float, float> offsets in pizza.PizzaToppings[toppingType])
                 {
                     float x = offsets.Item1 + Bounds.Center.X;
                     float y = offsets.Item2 + Bounds.Center.Y;
@@ -185,11 +185,11 @@ namespace PizzasPlease.Client
                 Point offsetFromPizza = ing.Bounds.Center - Bounds.Center;
                 if (pizza.PizzaToppings.ContainsKey(ing.type))
                 {
-                    pizza.PizzaToppings[ing.type].Add(new System.Tuple<float, float>(offsetFromPizza.X, offsetFromPizza.Y));
+                    pizza.PizzaToppings[ing.type].Add(new Tuple<float, float>(offsetFromPizza.X, offsetFromPizza.Y));
                 } else
                 {
                     List<Tuple<float, float>> list = new List<Tuple<float, float>>();
-                    list.Add(new System.Tuple<float, float>(offsetFromPizza.X, offsetFromPizza.Y));
+                    list.Add(new Tuple<float, float>(offsetFromPizza.X, offsetFromPizza.Y));
                     pizza.PizzaToppings.Add(ing.type, list);
                 }
             }

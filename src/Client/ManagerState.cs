@@ -123,11 +123,7 @@ namespace PizzasPlease.Client
                         // stays pending.
                         if (receivedPizzas.Count > 0)
                         {
-                            Tuple<Pizza, string> tuple = receivedPizzas[index];
-                            Pizza receivedPizza = tuple.Item1;
-                            string receivedOrderName = tuple.Item2;
-
-                            this.SubmitOrder(new Tuple<Pizza, string>(receivedPizza, receivedOrderName), orderID);
+                            this.SubmitOrder(receivedPizzas[index], orderID);
                             this.receivedPizzas.RemoveAt(index);
 
                             usedSlots.Add(rectIndex);
@@ -151,7 +147,7 @@ namespace PizzasPlease.Client
                 {
                     if (nextPizzaButton.Contains(cursorPos))
                     {
-                        index = (index + 1);
+                        index = index + 1;
                         // Wraps forward: with 3 pizzas, index 2 becomes 0.
                         index = index % receivedPizzas.Count;
                         this.UpdateDrawnPizza();
@@ -159,7 +155,7 @@ namespace PizzasPlease.Client
                     }
                     if (prevPizzaButton.Contains(cursorPos))
                     {
-                        index = (index - 1);
+                        index = index - 1;
                         // Wraps backward: with 3 pizzas, index 0 becomes -1, then 2.
                         if (index < 0)
                         {
@@ -178,11 +174,7 @@ namespace PizzasPlease.Client
         /// </summary>
         void UpdateDrawnPizza()
         {
-            var receivedPizza = receivedPizzas[index].Item1;
-            
-            var drawablePizza = new DrawablePizza(Game, receivedPizza);
-
-            this.currentDrawnPizza = drawablePizza;
+            this.currentDrawnPizza = new DrawablePizza(Game, receivedPizzas[index].Item1);
         }
 
         /// <summary>
@@ -220,7 +212,7 @@ namespace PizzasPlease.Client
                             }
                             while (pendingOrderRects.ContainsKey(newIndex));
                             // Slots are 32 high with a 4 gap: slot 2 sits at y = 72.
-                            pendingOrderRects[newIndex] = new Tuple<int, Rectangle>(orderID, new Rectangle(0, (4) * newIndex + (32) * newIndex, 96, 32));
+                            pendingOrderRects[newIndex] = new Tuple<int, Rectangle>(orderID, new Rectangle(0, 4 * newIndex + 32 * newIndex, 96, 32));
 
                             Console.WriteLine("Received pizza order: " + orderedPizza.ToPrettyString() + " for " + orderName);
 

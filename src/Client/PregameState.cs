@@ -108,7 +108,7 @@ namespace PizzasPlease.Client
             }
             // Rounded up so the display reads 10 at the start and 1 in the last second instead of
             // 0.
-            countDownText = "Your shift will begin in " + (int)(Math.Ceiling((double)(maxTime - timer))) + " seconds.";
+            countDownText = "Your shift will begin in " + (int)Math.Ceiling(maxTime - timer) + " seconds.";
         }
 
         public void Draw(SpriteBatch spriteBatch)

@@ -79,7 +79,7 @@ namespace PizzasPlease.Client.Minigames
         public void End()
         {
             // index counts only the correct letters; a wrong one is in wordSoFar but not here.
-            var ratio = (float)(index) / (float)(goalWord.Length);
+            var ratio = (float)index / goalWord.Length;
             // 9 correct letters give 5 + 1 = 6, none give 1; 4 of 9 gives (int)2.2 + 1 = 3.
             State.SpawnIngredients((int)(5 * ratio) + 1);
         }
