@@ -346,41 +346,41 @@ namespace PizzasPlease.Server
             {
                 Role r = rolesQueue.Dequeue();
                 int sel = Global.RNG.Next(0, ids.Count);
-                int con = ids[sel];
+                int clientID = ids[sel];
                 String name = unassignedClientNames[Global.RNG.Next(0, unassignedClientNames.Count)];
                 String company = "";
 
                 // Assign role and name
                 if (r == Role.MANAGER)
                 {
-                    managerID = con;
+                    managerID = clientID;
                     company = "Manager";
                 }
                 if (r == Role.CHEF)
                 {
                     company = unassignedCompanyNames[Global.RNG.Next(0, unassignedCompanyNames.Count)];
-                    currentChefID = con;
-                    teamIDDict.Add(teamIDDict.Count, con);
+                    currentChefID = clientID;
+                    teamIDDict.Add(teamIDDict.Count, clientID);
                 }
                 else if (r == Role.ASSISTANT)
                 {
                     company = connectionsDict[currentChefID].companyName;
-                    connectionsDict[con].partnerID = currentChefID;
-                    connectionsDict[currentChefID].partnerID = con;
+                    connectionsDict[clientID].partnerID = currentChefID;
+                    connectionsDict[currentChefID].partnerID = clientID;
                     currentChefID = 0;
                 }
 
-                connectionsDict[con].role = r;
-                connectionsDict[con].name = name;
-                connectionsDict[con].companyName = company;
-                Console.WriteLine(connectionsDict[con].ToString() + " assigned " + r.ToString() + " and name " + name);
+                connectionsDict[clientID].role = r;
+                connectionsDict[clientID].name = name;
+                connectionsDict[clientID].companyName = company;
+                Console.WriteLine(connectionsDict[clientID].ToString() + " assigned " + r.ToString() + " and name " + name);
 
                 NetOutgoingMessage msg = server.CreateMessage();
                 msg.Write((int)NetworkMessages.ROLEASSIGN);
                 msg.Write((int)r);
                 msg.Write(name);
                 msg.Write(company);
-                server.SendMessage(msg, connectionsDict[con].connection, NetDeliveryMethod.ReliableOrdered);
+                server.SendMessage(msg, connectionsDict[clientID].connection, NetDeliveryMethod.ReliableOrdered);
 
                 ids.RemoveAt(sel);
                 unassignedClientNames.Remove(name);
