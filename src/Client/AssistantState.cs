@@ -175,9 +175,8 @@ namespace PizzasPlease.Client
         {
             // Parse messages that are pertinent to internal state
             Queue<NetIncomingMessage> requeueQueue = new Queue<NetIncomingMessage>();
-            while (Game.NetworkClient.Messages.Count > 0)
+            while (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message))
             {
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
                     if (message.PeekInt32() == (int)NetworkMessages.SENDTOPPING)

@@ -185,9 +185,8 @@ namespace PizzasPlease.Client
         private void UpdateClient()
         {
             Queue<NetIncomingMessage> messagesToKeep = new Queue<NetIncomingMessage>();
-            while (Game.NetworkClient.Messages.Count > 0)
+            while (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message))
             {
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
                     // Peek leaves the type in the stream so the branches below can read it as part

@@ -55,9 +55,8 @@ namespace PizzasPlease.Client
         public void Update(GameTime gameTime)
         {
             Queue<NetIncomingMessage> messagesToKeep = new Queue<NetIncomingMessage>();
-            while (Game.NetworkClient.Messages.Count > 0)
+            while (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message))
             {
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
                 int messageType = message.PeekInt32();
                 switch (messageType)
                 {

@@ -183,11 +183,10 @@ namespace PizzasPlease.Client
         /// </summary>
         private void HandleNetworkMessages()
         {
-            if (Game.NetworkClient.Messages.Count > 0)
+            if (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage msg))
             {
                 Queue<NetIncomingMessage> remainingMessages = new Queue<NetIncomingMessage>();
 
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage msg);
                 if (msg.MessageType == NetIncomingMessageType.Data)
                 {
                     // Peeks the type so that the message is not consumed before the switch decides

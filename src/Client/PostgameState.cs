@@ -109,10 +109,9 @@ namespace PizzasPlease.Client
         {
             // Handles at most one message per frame; anything else is put back at the end of the
             // queue for another consumer.
-            if (Game.NetworkClient.Messages.Count > 0)
+            if (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message))
             {
                 Queue<NetIncomingMessage> nonProcessed = new Queue<NetIncomingMessage>();
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
 
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {

@@ -131,10 +131,9 @@ namespace PizzasPlease.Client
         void ProcessNetworkMessages()
         {
             // One message per frame; other messages go back to the end of the queue.
-            if (Game.NetworkClient.Messages.Count > 0)
+            if (Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message))
             {
                 Queue<NetIncomingMessage> nonProcessed = new Queue<NetIncomingMessage>();
-                Game.NetworkClient.Messages.TryDequeue(out NetIncomingMessage message);
 
                 if (message.MessageType == NetIncomingMessageType.Data)
                 {
